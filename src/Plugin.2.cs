@@ -13,7 +13,7 @@ namespace BoardRoles
     // every board so it can't be missed. The assignment is saved per tavern.
 
     [BepInPlugin(Guid, Name, Version)]
-    public class Plugin : BaseUnityPlugin
+    public partial class Plugin : BaseUnityPlugin
     {
         public const string Guid = "lorviria.boardroles";
         public const string Name = "Board Roles";
@@ -40,6 +40,7 @@ namespace BoardRoles
             Inst = this;
             Log = Logger;
 
+            Key = Config.Bind("Controls", "MenuKey", KeyCode.F9, "Opens Board Roles.");
             InteractKey = Config.Bind("Keys", "BoardKey", KeyCode.E,
                 "Press while looking at an order board to assign it.");
             RolesKey = Config.Bind("Keys", "RolesKey", KeyCode.F7,
@@ -61,6 +62,7 @@ namespace BoardRoles
             Net = new Net(this);
             Boards = new Boards(this);
             UI = new RolesUI(this);
+            Window = new ModWindow(this);
 
             // Patches go in last, so any patched method that runs straight away finds State, Net,
             // Boards and UI already built.
@@ -76,6 +78,10 @@ namespace BoardRoles
                 // is open or the player is busy.
                 Net.Tick();
                 Boards.Tick();
+                if (UnityEngine.Input.GetKeyDown(Key.Value))
+                {
+                    Window.Open = !Window.Open;
+                }
 
                 // While the window is open, Escape and the roles key only close it, and the return
                 // keeps the same key press from reopening it in that frame.
@@ -106,6 +112,10 @@ namespace BoardRoles
 
         void LateUpdate() => UI.LateUpdate();
 
-        void OnGUI() => UI.Draw();
+        void OnGUI()
+        {
+            UI.Draw();
+            Window.Draw();
+        }
     }
 }

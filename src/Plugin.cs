@@ -9,70 +9,12 @@ using UnityEngine;
 
 namespace BoardRoles
 {
-    [BepInPlugin("com.calnenor.boardroles", "Board Roles", "2.4.0")]
     [BepInDependency("Hamburger.ReOpenTheTavern", BepInDependency.DependencyFlags.SoftDependency)]
     [BepInDependency("com.valneza.itemqueuer", BepInDependency.DependencyFlags.SoftDependency)]
-    public class Plugin : BaseUnityPlugin
+    public partial class Plugin : BaseUnityPlugin
     {
-        public static Plugin Inst { get; private set; }
-        public static ManualLogSource Log { get; private set; }
-
         public ConfigEntry<KeyCode> Key;
-        public ConfigEntry<float> InteractDistance;
-        public ConfigEntry<float> InteractAngle;
-        public ConfigEntry<bool> TintUnclaimed;
-        public ConfigEntry<float> NameplateOffset;
-        public ConfigEntry<float> NameplateTextScale;
-
-        internal Net Net { get; private set; }
-        public Assignments State { get; private set; } = new Assignments();
-        internal Boards Boards { get; private set; }
-        internal UiPanel Ui { get; private set; }
         internal ModWindow Window { get; private set; }
-
-        private void Awake()
-        {
-            Inst = this;
-            Log = Logger;
-            Key = Config.Bind("Controls", "MenuKey", KeyCode.F9, "Opens Board Roles.");
-            InteractDistance = Config.Bind("Controls", "DeskDistance", 8f, "Distance within which a board responds.");
-            InteractAngle = Config.Bind("Controls", "DeskAngle", 55f,
-                "True angle from forward toward the board in degrees. FUTCH is off once the view is about 11 degrees from an object.");
-            TintUnclaimed = Config.Bind("UI", "TintUnclaimed", true,
-                "Turn newly added stickers pink while the role they belong to has nobody on it.");
-            NameplateOffset = Config.Bind("UI", "NameplateOffset", 3f, "Gap between the board and its name plate.");
-            NameplateTextScale = Config.Bind("UI", "NameplateTextScale", 1f, "Name plate size.");
-            Net = new Net(this);
-            Boards = new Boards(this);
-            Ui = new UiPanel(this);
-            Window = new ModWindow(this);
-            new Harmony("com.calnenor.boardroles").PatchAll();
-        }
-
-        private void Update()
-        {
-            try { Net.Tick(); Boards.Tick(); } catch (Exception e) { Log.LogError(e); }
-            if (UnityEngine.Input.GetKeyDown(Key.Value))
-            {
-                Window.Open = !Window.Open;
-                PushLock();
-            }
-        }
-
-        public void PushLock()
-        {
-            if (State.Lock == null)
-                return;
-            State.Lock.localOpen = Ui.Open;
-            State.Lock.menuOpen = Ui.menuOpen;
-            State.Lock.modOpen = Window.Open;
-        }
-
-        private void OnGUI()
-        {
-            Ui.Draw();
-            Window.Draw();
-        }
     }
 
     internal class Boards

@@ -4,13 +4,6 @@ using UnityEngine;
 
 namespace BoardRoles
 {
-    internal partial class UiPanel
-    {
-        public UiPanel(Plugin p) { }
-
-        public void Draw() { DrawMenu(); }
-    }
-
     internal sealed class ModWindow
     {
         private readonly Plugin _p;
@@ -25,7 +18,6 @@ namespace BoardRoles
         {
             if (!Open) return;
             _rect = GUILayout.Window(38411, _rect, Window, "Board Roles");
-            _p.PushLock();
         }
 
         private void Window(int id)
