@@ -28,7 +28,7 @@ public static class Program
 
 public class Host
 {
-    readonly List<OrderStickersDesk> _boards = new List<OrderStickersDesk>();
+    public readonly List<OrderStickersDesk> Boards = new List<OrderStickersDesk>();
     readonly List<GameObject> _tavern = new List<GameObject>();
 
     // What BepInEx does: the config folder, then the [BepInPlugin] class added to a new GameObject.
@@ -52,7 +52,7 @@ public class Host
                 case "leave": Leave(); break;
                 case "menu": RecipeManager.Instance.menuRecipes = a.Skip(1).Select(t => (int)Enum.Parse<RecipeData.Type>(t, true)).ToList(); break;
                 case "board": Board(float.Parse(a[1]), float.Parse(a[2]), float.Parse(a[3])); break;
-                case "unboard": Unboard(_boards[int.Parse(a[1]) - 1]); break;
+                case "unboard": Unboard(Boards[int.Parse(a[1]) - 1]); break;
                 case "order": Order(Enum.Parse<RecipeData.Type>(a[1], true)); break;
                 case "look": Look(a[1]); break;
                 case "key": Input.Press(Enum.Parse<KeyCode>(a[1], true)); break;
@@ -99,7 +99,7 @@ public class Host
 
     void Leave()
     {
-        foreach (OrderStickersDesk d in _boards) if (d != null) Unboard(d);
+        foreach (OrderStickersDesk d in Boards) if (d != null) Unboard(d);
         foreach (GameObject go in _tavern) UnityEngine.Object.Destroy(go);
         _tavern.Clear();
     }
@@ -109,8 +109,8 @@ public class Host
         OrderStickersDesk d = new GameObject("OrderBoard").AddComponent<OrderStickersDesk>();
         d.transform.position = new Vector3(x, y, z);
         d.OnNetworkSpawn();
-        _boards.Add(d);
-        Console.WriteLine("board " + _boards.Count + " at " + d.transform.position);
+        Boards.Add(d);
+        Console.WriteLine("board " + Boards.Count + " at " + d.transform.position);
     }
 
     void Unboard(OrderStickersDesk d)
@@ -123,14 +123,14 @@ public class Host
     {
         ushort item = (ushort)(100 + (int)type);
         OrdersManager.Instance.clientOrders.Add(new V3Ushort(0, item, 0));
-        foreach (OrderStickersDesk d in _boards) if (d != null) d.OnOrderAdded(item, false);
+        foreach (OrderStickersDesk d in Boards) if (d != null) d.OnOrderAdded(item, false);
     }
 
     void Look(string board)
     {
         Transform cam = Camera.main.transform;
         if (board == "none") { cam.forward = new Vector3(0f, 0f, -1f); return; }
-        cam.position = _boards[int.Parse(board) - 1].transform.position - new Vector3(0f, 0f, 2f);
+        cam.position = Boards[int.Parse(board) - 1].transform.position - new Vector3(0f, 0f, 2f);
         cam.forward = new Vector3(0f, 0f, 1f);
     }
 
@@ -138,7 +138,11 @@ public class Host
     {
         bool there = GUILayout.Drawn.Any(l => (l.StartsWith("  button: ") || l.StartsWith("  toggle"))
             && l.Substring(l.IndexOf(": ") + 2).StartsWith(text));
-        if (there) GUILayout.Click(text);
+        if (there)
+        {
+            GUILayout.Click(text);
+            Frame.Run(0.1f);   // the click; the frame after the command then draws its result
+        }
         else Console.WriteLine("nothing to click: " + text);
     }
 
@@ -154,9 +158,9 @@ public class Host
 
     void Show()
     {
-        for (int i = 0; i < _boards.Count; i++)
+        for (int i = 0; i < Boards.Count; i++)
         {
-            OrderStickersDesk d = _boards[i];
+            OrderStickersDesk d = Boards[i];
             if (d == null) continue;
             var plate = d.transform.Find("BoardRolesNameplate")?.GetComponent<TMPro.TextMeshProUGUI>();
             string stickers = string.Join(", ", d.Stickers.Select(s => s.Text + (s.Color.g < 1f ? " [tinted]" : "")));

@@ -36,12 +36,13 @@ namespace BoardRoles.Tests
 
         protected static Plugin P => Plugin.Inst;
 
-        // Runs each command as typed into the example and returns what was printed meanwhile.
+        // Runs each command as typed into the example and returns what was printed since the last Run.
         protected string Run(params string[] lines)
         {
-            _out.GetStringBuilder().Clear();
             foreach (string l in lines) Host.Do(l);
-            return _out.ToString();
+            string printed = _out.ToString();
+            _out.GetStringBuilder().Clear();
+            return printed;
         }
 
         public void Dispose()
