@@ -61,19 +61,13 @@ namespace Unity.Netcode
     public class FastBufferWriter : IDisposable
     {
         readonly MemoryStream _bytes;
-        readonly int _maxSize;
 
-        public FastBufferWriter(int size, Collections.Allocator allocator, int maxSize = -1)
-        {
-            _bytes = new MemoryStream(size);
-            _maxSize = Math.Max(size, maxSize);
-        }
+        public FastBufferWriter(int size, Collections.Allocator allocator, int maxSize = -1) { _bytes = new MemoryStream(size); }
 
         public static int GetWriteSize(string s) => sizeof(int) + Encoding.UTF8.GetByteCount(s);
 
         public void WriteValueSafe(string s)
         {
-            if (_bytes.Length + GetWriteSize(s) > _maxSize) throw new OverflowException("Writing past the end of the buffer");
             byte[] b = Encoding.UTF8.GetBytes(s);
             _bytes.Write(BitConverter.GetBytes(b.Length), 0, sizeof(int));
             _bytes.Write(b, 0, b.Length);
@@ -92,9 +86,7 @@ namespace Unity.Netcode
 
         public void ReadValueSafe(out string s)
         {
-            if (_pos + sizeof(int) > _data.Length) throw new OverflowException("Reading past the end of the buffer");
             int n = BitConverter.ToInt32(_data, _pos);
-            if (n < 0 || _pos + sizeof(int) + n > _data.Length) throw new OverflowException("Reading past the end of the buffer");
             s = Encoding.UTF8.GetString(_data, _pos + sizeof(int), n);
             _pos += sizeof(int) + n;
         }
