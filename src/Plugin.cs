@@ -87,7 +87,7 @@ namespace BoardRoles
         public static string KeyOf(OrderStickersDesk d)
         {
             Vector3 p = d.transform.position;
-            return Mathf.Round(p.x * 10f) / 10f + "," + Mathf.Round(p.y * 10f) / 10f + "," + Mathf.Round(p.z * 10f) / 10f;
+            return string.Format(global::System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2}", Mathf.Round(p.x * 10f) / 10f, Mathf.Round(p.y * 10f) / 10f, Mathf.Round(p.z * 10f) / 10f);
         }
 
         private readonly global::System.Collections.Generic.Dictionary<OrderStickersDesk, TMPro.TextMeshProUGUI> _plates =

@@ -55,7 +55,7 @@ namespace BoardRoles
         private static string Next(List<string> list, string cur)
         {
             int i = list.IndexOf(cur);
-            return list[(i + 1) % list.Count];
+            return i + 1 < list.Count ? list[i + 1] : null;
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -72,18 +73,23 @@ namespace BoardRoles.Tests
         }
 
         [Fact]
-        public void ModWindow_MovesEachBoardsOwnerToTheNextPresentPlayer()
+        public void ModWindow_MovesEachBoardsOwnerToTheNextPresentPlayer_ThenBackToEveryone()
         {
             string show = Run("host Inn Hal Ann", "key F9", "show");
             Assert.Contains("window: Board Roles\n", show);
             Assert.Contains("label: No boards spawned yet.", show);
 
-            Run("board 0 1 5", "click Everyone");
-            Assert.Equal("Hal", P.State.BoardOwner("0,1,5"));
+            // A board's key reads the same under a locale that writes decimals with a comma.
+            Run("board 0.5 1 5");
+            CultureInfo was = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { Run("click Everyone"); }
+            finally { CultureInfo.CurrentCulture = was; }
+            Assert.Equal("Hal", P.State.BoardOwner("0.5,1,5"));
             Run("click Hal");
-            Assert.Equal("Ann", P.State.BoardOwner("0,1,5"));
+            Assert.Equal("Ann", P.State.BoardOwner("0.5,1,5"));
             Run("click Ann");
-            Assert.Equal("Hal", P.State.BoardOwner("0,1,5"));
+            Assert.Null(P.State.BoardOwner("0.5,1,5"));
             Assert.DoesNotContain("window:", Run("key F9", "show"));
         }
     }
