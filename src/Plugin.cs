@@ -1,370 +1,123 @@
 using System;
-using System.Linq;
-using System.Reflection;
+using System.IO;
 using BepInEx;
 using BepInEx.Configuration;
-using BepInEx.Logging;
 using HarmonyLib;
 using UnityEngine;
 
 namespace BoardRoles
 {
+    // The game prints the whole menu on its order boards (OrderStickersDesk).
+    // This mod lets players say whose board is whose: an order appears only on the boards
+    // of a player with the matching role, and an order nobody has a role for goes on
+    // every board so it can't be missed. The assignment is saved per tavern.
+
+    [BepInPlugin(Guid, Name, Version)]
     [BepInDependency("Hamburger.ReOpenTheTavern", BepInDependency.DependencyFlags.SoftDependency)]
     [BepInDependency("com.valneza.itemqueuer", BepInDependency.DependencyFlags.SoftDependency)]
     public partial class Plugin : BaseUnityPlugin
     {
-        public ConfigEntry<KeyCode> Key;
-        internal ModWindow Window { get; private set; }
-    }
+        public const string Guid = "lorviria.boardroles";
+        public const string Name = "Board Roles";
+        public const string Version = "1.2.1";
 
-    internal class Boards
-    {
-        private static readonly FieldInfo StickersFI = AccessTools.Field(typeof(OrderStickersDesk), "orderStickers");
-        private static readonly FieldInfo PanelFI = AccessTools.Field(typeof(OrderStickersDesk), "stickersPanel");
-        private static readonly FieldInfo PrefabFI = AccessTools.Field(typeof(OrderStickersDesk), "orderStickerPrefab");
-        private static readonly FieldInfo BgFI = AccessTools.Field(typeof(OrderSticker), "bgImage");
-        private static readonly FieldInfo TextFI = AccessTools.Field(typeof(OrderSticker), "stickerText");
-        private static readonly MethodInfo OnOrderAddedMI = AccessTools.Method(typeof(OrderStickersDesk), "OnOrderAdded");
+        internal static Plugin Inst;
+        internal static BepInEx.Logging.ManualLogSource Log;
 
-        private readonly Plugin _p;
-        private readonly global::System.Collections.Generic.HashSet<OrderStickersDesk> _desks = new global::System.Collections.Generic.HashSet<OrderStickersDesk>();
+        internal ConfigEntry<KeyCode> InteractKey;
+        internal ConfigEntry<KeyCode> RolesKey;
+        internal ConfigEntry<float> InteractDistance;
+        internal ConfigEntry<float> InteractAngle;
+        internal ConfigEntry<float> NameplateOffset;
+        internal ConfigEntry<float> NameplateTextScale;
+        internal ConfigEntry<bool> TintUnclaimed;
 
-        public global::System.Collections.Generic.IEnumerable<OrderStickersDesk> Desks
+        internal RolesState State;
+        internal Net Net;
+        internal Boards Boards;
+        internal RolesUI UI;
+
+        void Awake()
         {
-            get { return _desks.Where(d => d != null); }
+            Inst = this;
+            Log = Logger;
+
+            Key = Config.Bind("Controls", "MenuKey", KeyCode.F9, "Opens Board Roles.");
+            InteractKey = Config.Bind("Keys", "BoardKey", KeyCode.E,
+                "Press while looking at an order board to assign it.");
+            RolesKey = Config.Bind("Keys", "RolesKey", KeyCode.F7,
+                "Open the roles window from anywhere.");
+            InteractDistance = Config.Bind("Board", "InteractDistance", 4f,
+                "How close you need to be to an order board (meters).");
+            InteractAngle = Config.Bind("Board", "InteractAngle", 15f,
+                "How directly you need to look at the board (degrees).");
+            NameplateOffset = Config.Bind("Board", "NameplateOffset", 30f,
+                "Gap between the top of the stickers and the name, in board units. Raise it if the name overlaps stickers.");
+            NameplateTextScale = Config.Bind("Board", "NameplateTextScale", 1.4f,
+                "Name text size relative to sticker text.");
+            TintUnclaimed = Config.Bind("Board", "TintUnclaimed", true,
+                "Tint stickers for orders nobody has a role for.");
+
+            // One file holds every tavern's setup; RolesState picks the right entry by tavern
+            // name.
+            State = new RolesState(Path.Combine(Paths.ConfigPath, "BoardRoles_saved.json"));
+            Net = new Net(this);
+            Boards = new Boards(this);
+            UI = new RolesUI(this);
+            Window = new ModWindow(this);
+
+            // Patches go in last, so any patched method that runs straight away finds State, Net,
+            // Boards and UI already built.
+            new Harmony(Guid).PatchAll(typeof(Plugin).Assembly);
+            Log.LogInfo($"{Name} {Version} loaded");
         }
 
-        public Boards(Plugin p) { _p = p; }
-
-        private static global::System.Collections.Generic.List<OrderSticker> StickersRef(OrderStickersDesk o)
+        void Update()
         {
-            if (o == null || StickersFI == null) return null;
-            return (global::System.Collections.Generic.List<OrderSticker>)StickersFI.GetValue(o);
-        }
-
-        private static Transform PanelRef(OrderStickersDesk o)
-        {
-            if (o == null || PanelFI == null) return null;
-            return (Transform)PanelFI.GetValue(o);
-        }
-
-        private static OrderSticker PrefabRef(OrderStickersDesk o)
-        {
-            if (o == null || PrefabFI == null) return null;
-            return (OrderSticker)PrefabFI.GetValue(o);
-        }
-
-        private static UnityEngine.UI.Image BgRef(OrderSticker o)
-        {
-            if (o == null || BgFI == null) return null;
-            return (UnityEngine.UI.Image)BgFI.GetValue(o);
-        }
-
-        private static TMPro.TextMeshProUGUI TextRef(OrderSticker o)
-        {
-            if (o == null || TextFI == null) return null;
-            return (TMPro.TextMeshProUGUI)TextFI.GetValue(o);
-        }
-
-        public void OnDeskSpawn(OrderStickersDesk d)
-        {
-            _desks.Add(d);
-            _lastSig = string.Empty;
-        }
-
-        public void OnDeskDespawn(OrderStickersDesk d)
-        {
-            _desks.Remove(d);
-            TMPro.TextMeshProUGUI t;
-            if (_plates.TryGetValue(d, out t))
-            {
-                if (t != null) UnityEngine.Object.Destroy(t.gameObject);
-                _plates.Remove(d);
-            }
-        }
-
-        // The board's rounded position serves as its id.
-        public static string KeyOf(OrderStickersDesk d)
-        {
-            Vector3 p = d.transform.position;
-            return string.Format(global::System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2}", Mathf.Round(p.x * 10f) / 10f, Mathf.Round(p.y * 10f) / 10f, Mathf.Round(p.z * 10f) / 10f);
-        }
-
-        private readonly global::System.Collections.Generic.Dictionary<OrderStickersDesk, TMPro.TextMeshProUGUI> _plates =
-            new global::System.Collections.Generic.Dictionary<OrderStickersDesk, TMPro.TextMeshProUGUI>();
-        private float _nextTick;
-        private string _lastSig = string.Empty;
-        private global::System.Collections.Generic.List<string> _present = new global::System.Collections.Generic.List<string>();
-        private Role _claimed;
-
-        private Role _onMenu;
-        private readonly global::System.Collections.Generic.Dictionary<ushort, Role> _itemRole = new global::System.Collections.Generic.Dictionary<ushort, Role>();
-
-        public void Tick()
-        {
-            if (Time.unscaledTime < _nextTick) return;
-            _nextTick = Time.unscaledTime + 0.5f;
-
-            _desks.RemoveWhere(d => d == null);
-
-            if (GameStatus.Instance == null) { _itemRole.Clear(); return; }
-
-            _present = Net.PresentPlayers();
-            _claimed = Role.None;
-            foreach (string n in _present) _claimed |= _p.State.RolesOf(n);
-            _onMenu = MenuRoles();
-
-            // The boards are rebuilt only when something they show might have changed.
-            string sig = _p.State.Version + "|" + string.Join(",", _present.ToArray()) + "|" + (int)_onMenu + "|" + _desks.Count;
-            if (sig != _lastSig)
-            {
-                _lastSig = sig;
-                foreach (OrderStickersDesk d in Desks) Rebuild(d);
-            }
-            foreach (OrderStickersDesk d in Desks) PlacePlate(d);
-        }
-
-        public Role RoleOfItem(ushort itemId)
-        {
-            Role r;
-            if (_itemRole.TryGetValue(itemId, out r)) return r;
-
-            r = Role.None;
             try
             {
-                RecipeData data;
-                if (RecipeManager.Instance != null && RecipeManager.Instance.GetRecipeDataByProductItemDataId(itemId, out data) && data != null)
-                    r = Roles.FromRecipeType(data.type);
-            }
-            catch { }
-
-            if (RecipeManager.Instance != null) _itemRole[itemId] = r;   // null stays uncached
-            return r;
-        }
-
-        private Role MenuRoles()
-        {
-            Role r = Role.None;
-            try
-            {
-                RecipeManager rm = RecipeManager.Instance;
-                if (rm == null || rm.menuRecipes == null) return r;
-                for (int i = 0; i < rm.menuRecipes.Count; i++)
+                // Net and Boards tick before the key checks, so they keep running while the window
+                // is open or the player is busy.
+                Net.Tick();
+                Boards.Tick();
+                if (UnityEngine.Input.GetKeyDown(Key.Value))
                 {
-                    RecipeData data = rm.GetRecipeDataById(rm.menuRecipes[i]);
-                    if (data != null) r |= Roles.FromRecipeType(data.type);
-                }
-            }
-            catch { }
-            return r;
-        }
-
-        private string Owner(OrderStickersDesk d) { return _p.State.BoardOwner(KeyOf(d)); }
-
-        public bool ShouldShow(OrderStickersDesk d, ushort itemId, out bool unclaimed)
-        {
-            Role role = RoleOfItem(itemId);
-            unclaimed = role != Role.None && (_claimed & role) == 0;
-
-            string owner = Owner(d);
-            if (owner == null || !_present.Contains(owner)) return true;
-            if (role == Role.None || unclaimed) return true;
-            return (_p.State.RolesOf(owner) & role) != 0;
-        }
-
-        public void TintLast(OrderStickersDesk d)
-        {
-            if (!_p.TintUnclaimed.Value) return;
-            global::System.Collections.Generic.List<OrderSticker> s = StickersRef(d);
-            if (s == null || s.Count == 0) return;
-            OrderSticker o = s[s.Count - 1];
-            if (o == null) return;
-            UnityEngine.UI.Image bg = BgRef(o);
-            if (bg != null) bg.color = new Color(1f, 0.62f, 0.55f, bg.color.a);
-        }
-
-        public global::System.Collections.Generic.List<OrderSticker> StickersOf(OrderStickersDesk d) { return StickersRef(d); }
-
-        private bool _rebuilding;
-
-        private void Rebuild(OrderStickersDesk d)
-        {
-            if (_rebuilding || d == null || OrdersManager.Instance == null || OnOrderAddedMI == null) return;
-            _rebuilding = true;
-            try
-            {
-                global::System.Collections.Generic.List<OrderSticker> stickers = StickersRef(d);
-                if (stickers != null)
-                {
-                    foreach (OrderSticker s in stickers) if (s != null) UnityEngine.Object.Destroy(s.gameObject);
-                    stickers.Clear();
+                    Window.Open = !Window.Open;
                 }
 
-                Unity.Netcode.NetworkList<V3Ushort> orders = OrdersManager.Instance.clientOrders;
-                for (int i = 0; i < orders.Count; i++)
+                // While the window is open, Escape and the roles key only close it, and the return
+                // keeps the same key press from reopening it in that frame.
+                if (UI.IsOpen)
                 {
-                    V3Ushort o = orders[i];   // y itemId, z isReceived
-                    OnOrderAddedMI.Invoke(d, new object[] { o.y, o.z != 0 });
+                    if (Input.GetKeyDown(KeyCode.Escape) || Input.GetKeyDown(RolesKey.Value)) UI.Close();
+                    return;
                 }
-                UpdatePlate(d);
-            }
-            catch (Exception e) { Plugin.Log.LogError("Rebuild failed: " + e); }
-            finally { _rebuilding = false; }
-        }
+                // Keys are ignored while the game has the player in any state other than free
+                // movement, so the window never opens over another game screen.
+                if (!RolesUI.PlayerIsFree()) return;
 
-        private void UpdatePlate(OrderStickersDesk d)
-        {
-            TMPro.TextMeshProUGUI pl = GetPlate(d);
-            if (pl == null) return;
-
-            string owner = Owner(d);
-            var sb = new global::System.Text.StringBuilder();
-            if (owner == null)
-            {
-                sb.Append("<size=75%>Everyone</size>");
-            }
-            else
-            {
-                bool here = _present.Contains(owner);
-                sb.Append("<b>").Append(owner).Append("</b>");
-                if (!here) sb.Append(" <size=70%>(not here, showing all)</size>");
-                sb.Append("\n<size=70%>").Append(Roles.List(_p.State.RolesOf(owner))).Append("</size>");
-            }
-            // There on the menu but nobody holds it.
-            Role gap = UnclaimedOnMenu;
-            if (gap != Role.None) sb.Append("\n<color=#FF6A50><size=70%>Nobody is on: ").Append(Roles.List(gap)).Append("</size></color>");
-            pl.text = sb.ToString();
-        }
-
-        public Role UnclaimedOnMenu { get { return _onMenu & ~_claimed; } }
-
-        private TMPro.TextMeshProUGUI GetPlate(OrderStickersDesk d)
-        {
-            TMPro.TextMeshProUGUI pl;
-            if (_plates.TryGetValue(d, out pl) && pl != null) return pl;
-
-            Transform panel = PanelRef(d);
-            if (panel == null || panel.parent == null) return null;
-
-            var go = new GameObject("BoardRolesNameplate", typeof(RectTransform));
-            go.transform.SetParent(panel.parent, false);
-            go.layer = panel.gameObject.layer;
-            var le = go.AddComponent<UnityEngine.UI.LayoutElement>();
-            le.ignoreLayout = true;
-            pl = go.AddComponent<TMPro.TextMeshProUGUI>();
-
-            pl.alignment = TMPro.TextAlignmentOptions.Bottom;
-            pl.enableWordWrapping = false;
-            pl.overflowMode = TMPro.TextOverflowModes.Overflow;
-            pl.raycastTarget = false;
-
-            // The template supplies the font.
-            TMPro.TextMeshProUGUI tmpl = null;
-            try { if (PrefabRef(d) != null) tmpl = TextRef(PrefabRef(d)); } catch { }
-            if (tmpl != null)
-            {
-                pl.font = tmpl.font;
-                pl.fontSharedMaterial = tmpl.fontSharedMaterial;
-                pl.color = tmpl.color;
-                pl.fontSize = tmpl.fontSize * _p.NameplateTextScale.Value;
-            }
-            else pl.fontSize = 36f;
-            _plates[d] = pl;
-            PlacePlate(d);
-            return pl;
-        }
-
-        private readonly Vector3[] _corners = new Vector3[4];
-
-        private void PlacePlate(OrderStickersDesk d)
-        {
-            TMPro.TextMeshProUGUI pl;
-            if (!_plates.TryGetValue(d, out pl) || pl == null) return;
-
-            Transform panel = PanelRef(d);
-            RectTransform rt = panel != null ? panel.GetComponent<RectTransform>() : null;
-            Transform parent = pl.rectTransform.parent;
-            if (rt == null || parent == null) return;
-
-            // The panel's world corners give its width where it sits, so the plate is
-            // centred above it whatever its size.
-            rt.GetWorldCorners(_corners);
-            Vector3 bl = parent.InverseTransformPoint(_corners[1]);
-            Vector3 tr = parent.InverseTransformPoint(_corners[2]);
-
-            RectTransform r = pl.rectTransform;
-            r.anchorMin = r.anchorMax = new Vector2(0.5f, 0.5f);
-            r.pivot = new Vector2(0.5f, 0f);
-            r.sizeDelta = new Vector2(Mathf.Max(100f, Mathf.Abs(tr.x - bl.x)), 10f);
-            r.localPosition = (bl + tr) * 0.5f + new Vector3(0f, _p.NameplateOffset.Value, 0f);
-            r.localRotation = Quaternion.identity;
-            r.localScale = Vector3.one;
-        }
-
-        public OrderStickersDesk FindLookedAtDesk()
-        {
-            Camera cam = Camera.main;
-            if (cam == null) return null;
-            OrderStickersDesk best = null;
-            float bestAngle = _p.InteractAngle.Value;
-            foreach (OrderStickersDesk d in Desks)
-            {
-                Vector3 target = d.transform.position;
-                Transform panel = PanelRef(d);
-                RectTransform rt = panel != null ? panel.GetComponent<RectTransform>() : null;
-                if (rt != null)
+                if (Input.GetKeyDown(InteractKey.Value))
                 {
-                    rt.GetWorldCorners(_corners);
-                    target = (_corners[0] + _corners[2]) * 0.5f;
+                    // FindLookedAtDesk returns null when no board is close and in view, and then
+                    // the key press does nothing.
+                    var desk = Boards.FindLookedAtDesk();
+                    if (desk != null) UI.OpenForBoard(desk);
                 }
-                Vector3 to = target - cam.transform.position;
-                if (to.magnitude > _p.InteractDistance.Value) continue;
-                float a = Vector3.Angle(cam.transform.forward, to);
-                if (a < bestAngle) { bestAngle = a; best = d; }
+                else if (Input.GetKeyDown(RolesKey.Value))
+                {
+                    // Only useful inside a tavern.
+                    if (Game.Instance != null) UI.OpenRoles();
+                }
             }
-            return best;
-        }
-    }
-
-    [HarmonyLib.HarmonyPatch(typeof(OrderStickersDesk), "OnNetworkSpawn")]
-    internal static class DeskSpawnPatch
-    {
-        private static void Postfix(OrderStickersDesk __instance) { Plugin.Inst.Boards.OnDeskSpawn(__instance); }
-    }
-
-    [HarmonyLib.HarmonyPatch(typeof(OrderStickersDesk), "OnNetworkDespawn")]
-    internal static class DeskDespawnPatch
-    {
-        private static void Prefix(OrderStickersDesk __instance) { Plugin.Inst.Boards.OnDeskDespawn(__instance); }
-    }
-
-    [HarmonyLib.HarmonyPatch(typeof(OrderStickersDesk), "OnOrderAdded")]
-    internal static class OrderAddedPatch
-    {
-        private static bool Prefix(OrderStickersDesk __instance, ushort itemId, ref int __state)
-        {
-            __state = -1;
-            // Ask first whether this order is going to show, and then let the original run.
-            // Postfix then recolours whatever landed last as unclaimed.
-            try
-            {
-                bool unclaimed;
-                if (!Plugin.Inst.Boards.ShouldShow(__instance, itemId, out unclaimed)) return false;
-                if (unclaimed) __state = Plugin.Inst.Boards.StickersOf(__instance) == null ? -1 : Plugin.Inst.Boards.StickersOf(__instance).Count;
-                return true;
-            }
-            catch (Exception e) { Plugin.Log.LogError(e); return true; }
+            catch (Exception e) { Log.LogError(e); }
         }
 
-        private static void Postfix(OrderStickersDesk __instance, int __state)
+        void LateUpdate() => UI.LateUpdate();
+
+        void OnGUI()
         {
-            if (__state < 0) return;
-            try
-            {
-                global::System.Collections.Generic.List<OrderSticker> s = Plugin.Inst.Boards.StickersOf(__instance);
-                if (s != null && s.Count > __state) Plugin.Inst.Boards.TintLast(__instance);
-            }
-            catch (Exception e) { Plugin.Log.LogError(e); }
+            UI.Draw();
+            Window.Draw();
         }
     }
 }

@@ -1,0 +1,12 @@
+using BepInEx;
+using BepInEx.Configuration;
+using UnityEngine;
+
+namespace BoardRoles
+{
+    public partial class Plugin : BaseUnityPlugin
+    {
+        public ConfigEntry<KeyCode> Key;
+        internal ModWindow Window { get; private set; }
+    }
+}
