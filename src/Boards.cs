@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using HarmonyLib;
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,19 +20,19 @@ namespace BoardRoles
         private static readonly MethodInfo OnOrderAddedMI = AccessTools.Method(typeof(OrderStickersDesk), "OnOrderAdded");
 
         private readonly Plugin _p;
-        private readonly global::System.Collections.Generic.HashSet<OrderStickersDesk> _desks = new global::System.Collections.Generic.HashSet<OrderStickersDesk>();
+        private readonly HashSet<OrderStickersDesk> _desks = new HashSet<OrderStickersDesk>();
 
-        public global::System.Collections.Generic.IEnumerable<OrderStickersDesk> Desks
+        public IEnumerable<OrderStickersDesk> Desks
         {
             get { return _desks.Where(d => d != null); }
         }
 
         public Boards(Plugin p) { _p = p; }
 
-        private static global::System.Collections.Generic.List<OrderSticker> StickersRef(OrderStickersDesk o)
+        private static List<OrderSticker> StickersRef(OrderStickersDesk o)
         {
             if (o == null || StickersFI == null) return null;
-            return (global::System.Collections.Generic.List<OrderSticker>)StickersFI.GetValue(o);
+            return (List<OrderSticker>)StickersFI.GetValue(o);
         }
 
         private static Transform PanelRef(OrderStickersDesk o)
@@ -44,10 +47,10 @@ namespace BoardRoles
             return (OrderSticker)PrefabFI.GetValue(o);
         }
 
-        private static UnityEngine.UI.Image BgRef(OrderSticker o)
+        private static Image BgRef(OrderSticker o)
         {
             if (o == null || BgFI == null) return null;
-            return (UnityEngine.UI.Image)BgFI.GetValue(o);
+            return (Image)BgFI.GetValue(o);
         }
 
         private static TMPro.TextMeshProUGUI TextRef(OrderSticker o)
@@ -77,18 +80,18 @@ namespace BoardRoles
         public static string KeyOf(OrderStickersDesk d)
         {
             Vector3 p = d.transform.position;
-            return string.Format(global::System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2}", Mathf.Round(p.x * 10f) / 10f, Mathf.Round(p.y * 10f) / 10f, Mathf.Round(p.z * 10f) / 10f);
+            return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", Mathf.Round(p.x * 10f) / 10f, Mathf.Round(p.y * 10f) / 10f, Mathf.Round(p.z * 10f) / 10f);
         }
 
-        private readonly global::System.Collections.Generic.Dictionary<OrderStickersDesk, TMPro.TextMeshProUGUI> _plates =
-            new global::System.Collections.Generic.Dictionary<OrderStickersDesk, TMPro.TextMeshProUGUI>();
+        private readonly Dictionary<OrderStickersDesk, TMPro.TextMeshProUGUI> _plates =
+            new Dictionary<OrderStickersDesk, TMPro.TextMeshProUGUI>();
         private float _nextTick;
         private string _lastSig = string.Empty;
-        private global::System.Collections.Generic.List<string> _present = new global::System.Collections.Generic.List<string>();
+        private List<string> _present = new List<string>();
         private Role _claimed;
 
         private Role _onMenu;
-        private readonly global::System.Collections.Generic.Dictionary<ushort, Role> _itemRole = new global::System.Collections.Generic.Dictionary<ushort, Role>();
+        private readonly Dictionary<ushort, Role> _itemRole = new Dictionary<ushort, Role>();
 
         public void Tick()
         {
@@ -165,15 +168,15 @@ namespace BoardRoles
         public void TintLast(OrderStickersDesk d)
         {
             if (!_p.TintUnclaimed.Value) return;
-            global::System.Collections.Generic.List<OrderSticker> s = StickersRef(d);
+            List<OrderSticker> s = StickersRef(d);
             if (s == null || s.Count == 0) return;
             OrderSticker o = s[s.Count - 1];
             if (o == null) return;
-            UnityEngine.UI.Image bg = BgRef(o);
+            Image bg = BgRef(o);
             if (bg != null) bg.color = new Color(1f, 0.62f, 0.55f, bg.color.a);
         }
 
-        public global::System.Collections.Generic.List<OrderSticker> StickersOf(OrderStickersDesk d) { return StickersRef(d); }
+        public List<OrderSticker> StickersOf(OrderStickersDesk d) { return StickersRef(d); }
 
         private bool _rebuilding;
 
@@ -183,7 +186,7 @@ namespace BoardRoles
             _rebuilding = true;
             try
             {
-                global::System.Collections.Generic.List<OrderSticker> stickers = StickersRef(d);
+                List<OrderSticker> stickers = StickersRef(d);
                 if (stickers != null)
                 {
                     foreach (OrderSticker s in stickers) if (s != null) UnityEngine.Object.Destroy(s.gameObject);
@@ -208,7 +211,7 @@ namespace BoardRoles
             if (pl == null) return;
 
             string owner = Owner(d);
-            var sb = new global::System.Text.StringBuilder();
+            var sb = new StringBuilder();
             if (owner == null)
             {
                 sb.Append("<size=75%>Everyone</size>");
@@ -239,7 +242,7 @@ namespace BoardRoles
             var go = new GameObject("BoardRolesNameplate", typeof(RectTransform));
             go.transform.SetParent(panel.parent, false);
             go.layer = panel.gameObject.layer;
-            var le = go.AddComponent<UnityEngine.UI.LayoutElement>();
+            var le = go.AddComponent<LayoutElement>();
             le.ignoreLayout = true;
             pl = go.AddComponent<TMPro.TextMeshProUGUI>();
 
@@ -316,19 +319,19 @@ namespace BoardRoles
         }
     }
 
-    [HarmonyLib.HarmonyPatch(typeof(OrderStickersDesk), "OnNetworkSpawn")]
+    [HarmonyPatch(typeof(OrderStickersDesk), "OnNetworkSpawn")]
     internal static class DeskSpawnPatch
     {
         private static void Postfix(OrderStickersDesk __instance) { Plugin.Inst.Boards.OnDeskSpawn(__instance); }
     }
 
-    [HarmonyLib.HarmonyPatch(typeof(OrderStickersDesk), "OnNetworkDespawn")]
+    [HarmonyPatch(typeof(OrderStickersDesk), "OnNetworkDespawn")]
     internal static class DeskDespawnPatch
     {
         private static void Prefix(OrderStickersDesk __instance) { Plugin.Inst.Boards.OnDeskDespawn(__instance); }
     }
 
-    [HarmonyLib.HarmonyPatch(typeof(OrderStickersDesk), "OnOrderAdded")]
+    [HarmonyPatch(typeof(OrderStickersDesk), "OnOrderAdded")]
     internal static class OrderAddedPatch
     {
         private static bool Prefix(OrderStickersDesk __instance, ushort itemId, ref int __state)
@@ -351,7 +354,7 @@ namespace BoardRoles
             if (__state < 0) return;
             try
             {
-                global::System.Collections.Generic.List<OrderSticker> s = Plugin.Inst.Boards.StickersOf(__instance);
+                List<OrderSticker> s = Plugin.Inst.Boards.StickersOf(__instance);
                 if (s != null && s.Count > __state) Plugin.Inst.Boards.TintLast(__instance);
             }
             catch (Exception e) { Plugin.Log.LogError(e); }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json;
 using Unity.Collections;
 using Unity.Netcode;
@@ -248,7 +249,7 @@ namespace BoardRoles
             try
             {
                 var f = typeof(GameStatus).GetField("tavernName",
-                    global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic);
+                    BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                 object v = f != null ? f.GetValue(GameStatus.Instance) : null;
                 if (v == null) return string.Empty;
                 var prop = v.GetType().GetProperty("Value");

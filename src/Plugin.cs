@@ -80,7 +80,7 @@ namespace BoardRoles
                 // is open or the player is busy.
                 Net.Tick();
                 Boards.Tick();
-                if (UnityEngine.Input.GetKeyDown(Key.Value))
+                if (Input.GetKeyDown(Key.Value))
                 {
                     Window.Open = !Window.Open;
                 }
