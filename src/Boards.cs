@@ -282,14 +282,14 @@ namespace BoardRoles
             // The panel's world corners give its width where it sits, so the plate is
             // centred above it whatever its size.
             rt.GetWorldCorners(_corners);
-            Vector3 bl = parent.InverseTransformPoint(_corners[1]);
+            Vector3 tl = parent.InverseTransformPoint(_corners[1]);
             Vector3 tr = parent.InverseTransformPoint(_corners[2]);
 
             RectTransform r = pl.rectTransform;
             r.anchorMin = r.anchorMax = new Vector2(0.5f, 0.5f);
             r.pivot = new Vector2(0.5f, 0f);
-            r.sizeDelta = new Vector2(Mathf.Max(100f, Mathf.Abs(tr.x - bl.x)), 10f);
-            r.localPosition = (bl + tr) * 0.5f + new Vector3(0f, _p.NameplateOffset.Value, 0f);
+            r.sizeDelta = new Vector2(Mathf.Max(100f, Mathf.Abs(tr.x - tl.x)), 10f);
+            r.localPosition = (tl + tr) * 0.5f + new Vector3(0f, _p.NameplateOffset.Value, 0f);
             r.localRotation = Quaternion.identity;
             r.localScale = Vector3.one;
         }

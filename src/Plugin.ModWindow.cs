@@ -6,7 +6,7 @@ namespace BoardRoles
 {
     public partial class Plugin : BaseUnityPlugin
     {
-        public ConfigEntry<KeyCode> Key;
+        public ConfigEntry<KeyCode> MenuKey;
         internal ModWindow Window { get; private set; }
     }
 }

@@ -42,7 +42,7 @@ namespace BoardRoles
             Inst = this;
             Log = Logger;
 
-            Key = Config.Bind("Controls", "MenuKey", KeyCode.F9, "Opens Board Roles.");
+            MenuKey = Config.Bind("Controls", "MenuKey", KeyCode.F9, "Opens Board Roles.");
             InteractKey = Config.Bind("Keys", "BoardKey", KeyCode.E,
                 "Press while looking at an order board to assign it.");
             RolesKey = Config.Bind("Keys", "RolesKey", KeyCode.F7,
@@ -80,7 +80,7 @@ namespace BoardRoles
                 // is open or the player is busy.
                 Net.Tick();
                 Boards.Tick();
-                if (Input.GetKeyDown(Key.Value))
+                if (Input.GetKeyDown(MenuKey.Value))
                 {
                     Window.Open = !Window.Open;
                 }

@@ -17,7 +17,7 @@ namespace BoardRoles
         /// Fixed window id for GUILayout.Window; it has to stay the same across frames so IMGUI
         /// keeps track of the window.
         /// </summary>
-        static class Z
+        static class Ids
         {
             public const int Window = 723501;
         }
@@ -144,7 +144,7 @@ namespace BoardRoles
             // Updated on each draw, so it tracks a board that was shown and is now gone.
             _wasBoard = _desk != null;
 
-            _win = GUILayout.Window(Z.Window, _win, Window,
+            _win = GUILayout.Window(Ids.Window, _win, Window,
                 _desk != null ? "Order board" : "Kitchen roles");
         }
 

@@ -13,7 +13,7 @@ namespace BoardRoles.Tests
             Assert.Contains("Board Roles 1.2.1 loaded", LoadLog);
             Assert.Equal(KeyCode.E, P.InteractKey.Value);
             Assert.Equal(KeyCode.F7, P.RolesKey.Value);
-            Assert.Equal(KeyCode.F9, P.Key.Value);
+            Assert.Equal(KeyCode.F9, P.MenuKey.Value);
             Assert.NotNull(P.State);
             var patched = Harmony.GetAllPatchedMethods().Select(m => m.Name).ToList();
             Assert.Contains("OnOrderAdded", patched);
